@@ -1,0 +1,8 @@
+namespace Ralvavio.Fennovex.Models.Managed
+{
+    public class TransactionsExResult : ExtDllExtResult
+    {
+
+    }
+
+}

@@ -1,0 +1,9 @@
+using Core.TerminalProcessor.Model;
+
+namespace Core.TerminalProcessor;
+
+public enum OpResults
+{
+    Fail,
+    Ok
+}

@@ -1,0 +1,7 @@
+namespace Core.XmlInterface.Models;
+
+public enum DiscountMode
+{
+    dmDiscount,
+    dmMarkup
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace JALREREN.Rk7.Xml.QueryCreator
+{
+	public class PropFilters : Dictionary<string, string>
+	{
+		public PropFilters()
+		{
+		}
+	}
+}
