@@ -6,13 +6,13 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Core;
 using Core.Configuration;
-using Core.Fennovex.Services;
+using Core.Sendy.Services;
 using Core.XmlInterface;
 using Ralvavio.Fennovex.Models;
 using Ralvavio.Fennovex.Models.Managed;
 using Ralvavio.Fennovex.Models.Unmanaged;
 using NLog;
-using PayType = Core.Fennovex.Models.Requests.PayType;
+using PayType = Core.Sendy.Models.Requests.PayType;
 
 namespace Ralvavio.Fennovex
 {
@@ -22,7 +22,7 @@ namespace Ralvavio.Fennovex
         private static readonly NLog.Logger log = NLog.LogManager.GetCurrentClassLogger();
         private static HttpClient Rk7XmlClient { get; set; }
       
-        private static FennovexService fennovexService;
+        private static SendyService fennovexService;
 
 
         public override GetCardInfoExResult GetCardInfoEx(long card, uint restaurant, uint unitNo, string inpBuf)
@@ -108,7 +108,7 @@ namespace Ralvavio.Fennovex
         private double GetCheckSumFromPayments(InpBufCheck inputBuffer)
         {
             double checkSum = inputBuffer.CHECKDATA?.CHECKPAYMENTS?.PAYMENT
-                .Where(x=>fennovexService.Config.FennovexCurrencyCode == x.Code)
+                .Where(x=>fennovexService.Config.SendyCurrencyCode == x.Code)
                 .Sum(x=>x.Sum) ?? 0;
             return checkSum;
         }
@@ -269,7 +269,7 @@ namespace Ralvavio.Fennovex
                 {
                     throw new Exception("Таймаут операции превышен");
                 }
-                var fennovexEx = ex.InnerExceptions.Where(x=>x.GetType()==typeof(Core.Fennovex.Models.Responses.FennovexException)).Cast<Core.Fennovex.Models.Responses.FennovexException>().FirstOrDefault();
+                var fennovexEx = ex.InnerExceptions.Where(x=>x.GetType()==typeof(Core.Sendy.Models.Responses.SendyException)).Cast<Core.Sendy.Models.Responses.SendyException>().FirstOrDefault();
 
                 if (fennovexEx!=null )
                 {
@@ -370,7 +370,7 @@ namespace Ralvavio.Fennovex
                         Authorization = Rk7Api.GetAuthHeader(config.XmlInterfaceUser, config.XmlInterfacePassword)
                     }
                 };
-                fennovexService = new FennovexService(Rk7XmlClient, config);
+                fennovexService = new SendyService(Rk7XmlClient, config);
                 StartReportHosting(config.ReportPort);
                 await fennovexService.ActivateTerminal();
                 fennovexService.StartProcessingAsync();

@@ -134,6 +134,10 @@ public class TerminalConfig
 
 	private List<PaySystem> paySystems;
 
+	private string sendyUrl;
+
+	private string licenseUrl;
+
 	[DefaultValue("123456")]
 	public string TerminalSerialNumber
 	{
@@ -515,6 +519,34 @@ public class TerminalConfig
 		set
 		{
 			paySystems = value;
+		}
+	}
+
+	public string SendyUrl
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		get
+		{
+			return sendyUrl;
+		}
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		set
+		{
+			sendyUrl = value;
+		}
+	}
+
+	public string LicenseUrl
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		get
+		{
+			return licenseUrl;
+		}
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		set
+		{
+			licenseUrl = value;
 		}
 	}
 

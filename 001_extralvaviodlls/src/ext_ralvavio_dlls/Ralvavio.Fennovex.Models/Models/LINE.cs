@@ -68,5 +68,6 @@ namespace Ralvavio.Fennovex.Models
         modify = 1,
         ticket = 2,
         combo = 3,
+        check = 4,
     }
 }

@@ -1,10 +1,9 @@
 using System.Net.Http;
 using Core.DB.Models;
-using Core.RK;
 using Core.XmlInterface.Models;
 using Dapper;
 using NLog;
-using JALREREN.Rk7.Xml.QreryCreator;
+using JALREREN.Rk7.Xml.QueryCreator;
 using Formatting = Newtonsoft.Json.Formatting;
 
 namespace Core.XmlInterface;

@@ -1,4 +1,3 @@
-using Core.TerminalProcessor.Model;
 
 namespace Core.TerminalProcessor;
 

@@ -1,0 +1,9 @@
+using System.Xml.Serialization;
+
+namespace Ralvavio.Fennovex.Models
+{
+    [XmlRootAttribute("CATEG")]
+    public class CATEG
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Xml.Serialization;
+
+namespace Ralvavio.Fennovex.Models
+{
+    [XmlRootAttribute("TAX")]
+    public class TAX
+    {
+    }
+}
