@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
@@ -20,13 +21,16 @@ public class RK7QueryResultBase
 [XmlRoot("RK7QueryResult")]
 public class RK7QueryResult<T> : RK7QueryResultBase
 {
+    // A serializer made with a root override is not cached by the framework: keep one per element name.
+    private static readonly ConcurrentDictionary<string, XmlSerializer> Serializers = new ConcurrentDictionary<string, XmlSerializer>();
+
     [XmlAnyElement]
     public XmlElement Data { get; set; }
 
     [XmlIgnore]
     public T AnyData => Data == null
         ? default
-        : (T)new XmlSerializer(typeof(T), new XmlRootAttribute(Data.Name)).Deserialize(new XmlNodeReader(Data));
+        : (T)Serializers.GetOrAdd(Data.Name, name => new XmlSerializer(typeof(T), new XmlRootAttribute(name))).Deserialize(new XmlNodeReader(Data));
 }
 
 [XmlRoot("RK7QueryResult")]
