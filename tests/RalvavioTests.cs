@@ -1,4 +1,6 @@
+using System.Text;
 using System.Xml.Linq;
+using Ralvavio.Fennovex.Example;
 using Xunit;
 
 namespace Ralvavio.Fennovex.Tests
@@ -29,11 +31,11 @@ namespace Ralvavio.Fennovex.Tests
             Assert.Equal(0, CashStation.FindEmail("guest@example.com", out var mailCard));
             Assert.NotEqual(codeCard.CardID, mailCard.CardID);
 
-            Assert.Equal(0, CashStation.GetCardInfo(codeCard.CardID, out var codeInfo));
+            Assert.Equal(0, CashStation.GetCardInfo(codeCard.CardID, out var codeInfo, out _));
             Assert.Equal(StartedDll.OnlineDiscountCode, codeInfo.Discount);
             Assert.Equal(0, codeInfo.Locked);
 
-            Assert.Equal(0, CashStation.GetCardInfo(mailCard.CardID, out var mailInfo));
+            Assert.Equal(0, CashStation.GetCardInfo(mailCard.CardID, out var mailInfo, out _));
             Assert.Equal(0, mailInfo.Discount);
             Assert.Equal(long.MaxValue, mailInfo.Summa);
         }
@@ -41,7 +43,7 @@ namespace Ralvavio.Fennovex.Tests
         [Fact]
         public void SaleWithoutThePdsInterfaceAnswersAnError()
         {
-            Assert.Equal(1, CashStation.Transactions(SaleWithoutPds, out string outBuf));
+            Assert.Equal(1, CashStation.Transactions(Encoding.UTF8.GetBytes(SaleWithoutPds), out string outBuf));
             XElement response = XDocument.Parse(outBuf).Root;
             Assert.Equal("TRRESPONSE", response.Name.LocalName);
             Assert.StartsWith("Не найден интерфейс ПДС", (string)response.Attribute("err_text"));
@@ -50,7 +52,7 @@ namespace Ralvavio.Fennovex.Tests
         [Fact]
         public void BillWithoutTheOnlineDiscountIsIgnored()
         {
-            Assert.Equal(0, CashStation.Transactions(BillWithoutOnlineDiscount, out string outBuf));
+            Assert.Equal(0, CashStation.Transactions(Encoding.UTF8.GetBytes(BillWithoutOnlineDiscount), out string outBuf));
             Assert.Null(outBuf);
         }
     }

@@ -1,0 +1,39 @@
+using System.Text.RegularExpressions;
+using Core.DB;
+using Core.DB.Models;
+using Xunit;
+using Dll = Ralvavio.Fennovex.Ralvavio;
+
+namespace Ralvavio.Fennovex.Tests
+{
+    [Collection("dll")]
+    public class StartTests
+    {
+        private readonly StartedDll _dll;
+
+        public StartTests(StartedDll dll)
+        {
+            _dll = dll;
+        }
+
+        private int Count(string request) => Regex.Matches(_dll.SendyRequests(), Regex.Escape(request)).Count;
+
+        [Fact]
+        public void StartRegistersTheTerminal_ASecondStartReadsItsSettings()
+        {
+            Terminal terminal = DBContext.LoadTerminalInfo();
+            Assert.Equal(StartedDll.TerminalNumber, terminal.Number);
+            Assert.Equal("SENDY-T1-", terminal.QR);
+            Assert.Equal(TerminalState.Active, terminal.TerminalState);
+            Assert.Equal(1, Count("POST /terminals/T1/registration"));
+
+            int settingsRead = Count("GET /terminals/T1 ");
+            Dll.Done();
+            Dll.Init();
+            StartedDll.WaitUntil(() => Count("GET /terminals/T1 ") > settingsRead);
+
+            Assert.Equal(1, Count("POST /terminals/T1/registration"));
+            Assert.Equal(TerminalState.Active, DBContext.LoadTerminalInfo().TerminalState);
+        }
+    }
+}
