@@ -70,7 +70,8 @@ namespace Stubs
                 case "ShowMessage":
                     string message = (string)command.Attribute("message");
                     Messages.Add(message);
-                    Log.WriteLine("Сообщение официанту: " + message);
+                    lock (Log)
+                        Log.WriteLine("Сообщение официанту: " + message);
                     break;
                 default:
                     return Refuse(result, $"Неизвестная команда {name}");
