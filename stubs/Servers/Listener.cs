@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace Stubs
 {
-    public abstract class Listener : IDisposable
+    public abstract class Listener
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly string _name;
@@ -28,11 +28,6 @@ namespace Stubs
         {
             _listener.Start();
             Task.Run(Serve);
-        }
-
-        public void Dispose()
-        {
-            _listener.Close();
         }
 
         /// <summary>Answers a request: the HTTP status and the body.</summary>
