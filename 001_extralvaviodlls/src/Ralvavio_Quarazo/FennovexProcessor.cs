@@ -252,14 +252,14 @@ namespace Ralvavio.Fennovex
 
             try
             {
-                fennovexService.CreateSession(inputBuffer.Shiftnum, orderGuid).GetAwaiter().GetResult();
+                fennovexService.CreateSession(inputBuffer.Shiftnum, orderGuid).Wait();
                 if (onlinePayType != PayType.None)
                 {
-                    fennovexService.OnlinePayment(checkSum, orderGuid, checkNum, inputBuffer.Stationcode, onlinePayType).GetAwaiter().GetResult();
+                    fennovexService.OnlinePayment(checkSum, orderGuid, checkNum, inputBuffer.Stationcode, onlinePayType).Wait();
                 }
                 else
                 {
-                    fennovexService.OfflinePayment(checkSum, payTokenString, orderGuid, checkNum, inputBuffer.Stationcode).GetAwaiter().GetResult();
+                    fennovexService.OfflinePayment(checkSum, payTokenString, orderGuid, checkNum, inputBuffer.Stationcode).Wait();
                 }
 
             }
