@@ -50,6 +50,9 @@ namespace Stubs
         private readonly Dictionary<string, Terminal> _terminals;
         private readonly Dictionary<string, DateTime> _guestTokens = new Dictionary<string, DateTime>();
 
+        /// <summary>How far back new invoices are dated: a day or more makes their returns refunds.</summary>
+        public TimeSpan Backdate { get; set; }
+
         /// <param name="terminals">Number and code of each terminal that the service knows.</param>
         public SendyServer(string prefix, IDictionary<string, string> terminals) : base("Sendy", prefix, "application/json; charset=utf-8")
         {
@@ -165,7 +168,7 @@ namespace Stubs
             if (terminal.Invoices.ContainsKey(number))
                 throw new Error(409, "Счёт с этим номером уже есть");
 
-            var invoice = new Invoice { Amount = (long)json["Amount"], Session = (int)json["Session"], Date = DateTime.Now };
+            var invoice = new Invoice { Amount = (long)json["Amount"], Session = (int)json["Session"], Date = DateTime.Now - Backdate };
             string token = (string)json["GuestToken"];
             if (token != null)
             {
