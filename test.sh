@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Builds the solution and runs the tests under Mono; installs Mono from Debian's packages when it is missing.
+# Builds the solution, makes the https certificate of the tests' RK7 stand-in and runs the tests under Mono; installs Mono from Debian's packages when it is missing.
 set -euo pipefail
 cd "$(dirname "$0")"
 if ! command -v mono >/dev/null || ! dpkg -s libsqlite3-0 >/dev/null 2>&1; then
@@ -7,6 +7,8 @@ if ! command -v mono >/dev/null || ! dpkg -s libsqlite3-0 >/dev/null 2>&1; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -q mono-complete libsqlite3-0
 fi
 dotnet build Ralvavio.Fennovex.slnx -nologo -v q
+# The tests' RK7 XML-interface stand-in listens on https://localhost:5444.
+bash stubs/Servers/setup-https.sh 5444
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 out=$(mktemp)
 status=0

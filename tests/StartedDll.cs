@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Core.Configuration;
 using Core.DB;
 using Core.DB.Models;
+using Core.Sendy.Models.Requests;
 using Stubs;
 using Xunit;
 using Dll = Ralvavio.Fennovex.Ralvavio;
@@ -15,13 +18,20 @@ using Dll = Ralvavio.Fennovex.Ralvavio;
 namespace Ralvavio.Fennovex.Tests
 {
     /// <summary>
-    /// Starts the payment service's stand-in and the DLL once, in a folder of its own, with the tests' settings file,
-    /// and waits until the terminal is active.
+    /// Starts the stand-ins of the payment service and the RK7 XML interface, and the DLL once, in a folder of its own,
+    /// with the tests' settings file, and waits until the terminal is active. The XML interface listens on
+    /// https://localhost:5444, whose certificate test.sh makes.
     /// </summary>
     public class StartedDll
     {
         public const ushort OnlineDiscountCode = 47;
+        public const ushort InactiveDiscountCode = 48;
         public const string TerminalNumber = "T1";
+        public const int Rk7Port = 5444;
+
+        public readonly SendyServer Sendy;
+        public readonly Rk7XmlServer Rk7 = new Rk7XmlServer(Rk7Port, "rk7", "rk7", 7, "199990001") { Log = new StringWriter() };
+        private readonly string _sendyUrl;
 
         /// <summary>The requests that the payment service's stand-in served.</summary>
         public readonly StringWriter SendyLog = new StringWriter();
@@ -32,17 +42,27 @@ namespace Ralvavio.Fennovex.Tests
             Directory.CreateDirectory(folder);
             Directory.SetCurrentDirectory(folder);
 
-            string sendyUrl = $"http://localhost:{FreePort()}/";
-            new SendyServer(sendyUrl, new Dictionary<string, string> { [TerminalNumber] = "1111" }) { Log = SendyLog }.Start();
+            _sendyUrl = $"http://localhost:{FreePort()}/";
+            Sendy = new SendyServer(_sendyUrl, new Dictionary<string, string> { [TerminalNumber] = "1111" }) { Log = SendyLog };
+            Sendy.Start();
+            Rk7.Start();
             TerminalConfig.SaveConfig(new TerminalConfig
             {
                 Number = TerminalNumber,
                 Code = "1111",
                 OnlineDiscountCode = OnlineDiscountCode,
-                SendyUrl = sendyUrl,
+                SendyUrl = _sendyUrl,
                 XmlInterfaceIp = "localhost",
-                XmlInterfacePort = FreePort(),
-                ReportPort = FreePort()
+                XmlInterfacePort = Rk7Port,
+                XmlInterfaceUser = "rk7",
+                XmlInterfacePassword = "rk7",
+                ReportPort = FreePort(),
+                CheckInvoiceStatusInterval = 1,
+                PaySystems = new List<TerminalConfig.PaySystem>
+                {
+                    new TerminalConfig.PaySystem { PayType = PayType.Sendy, DiscountCode = OnlineDiscountCode, IsActive = true },
+                    new TerminalConfig.PaySystem { PayType = PayType.Sbp, DiscountCode = InactiveDiscountCode }
+                }
             });
             Dll.Init();
             WaitUntil(() => DBContext.LoadTerminalInfo()?.TerminalState == TerminalState.Active);
@@ -52,6 +72,33 @@ namespace Ralvavio.Fennovex.Tests
         {
             lock (SendyLog)
                 return SendyLog.ToString();
+        }
+
+        /// <summary>Calls the guest's side of the payment service's stand-in.</summary>
+        public string Guest(string path, string body = "")
+        {
+            using (var client = new HttpClient())
+            {
+                HttpResponseMessage response = client.PostAsync(_sendyUrl + "guest/" + path, new StringContent(body)).Result;
+                Assert.True(response.IsSuccessStatusCode, path);
+                return response.Content.ReadAsStringAsync().Result;
+            }
+        }
+
+        /// <summary>A check as the cash station hands it over, in shift 5.</summary>
+        public static byte[] Check(int chmode, Guid order, int checkNum, string data, string extInfo = "")
+        {
+            return Encoding.UTF8.GetBytes($@"<?xml version=""1.0"" encoding=""utf-8""?>
+<CHECK stationcode=""1"" restaurantcode=""1"" chmode=""{chmode}"" shiftnum=""5"">{extInfo}<CHECKDATA checknum=""{checkNum}"" orderguid=""{order:B}"">{data}</CHECKDATA></CHECK>");
+        }
+
+        /// <summary>The EXTINFO of the PDS interface (code 1) with the cards scanned, or of another interface when none.</summary>
+        public static string Cards(params string[] cards)
+        {
+            string holders = string.Concat(Array.ConvertAll(cards, card => $@"<ITEM cardcode=""{card}""/>"));
+            return cards.Length == 0
+                ? @"<EXTINFO><INTERFACES><INTERFACE interface=""9""/></INTERFACES></EXTINFO>"
+                : $@"<EXTINFO><INTERFACES><INTERFACE interface=""1""><HOLDERS>{holders}</HOLDERS></INTERFACE></INTERFACES></EXTINFO>";
         }
 
         public static void WaitUntil(Func<bool> condition)
