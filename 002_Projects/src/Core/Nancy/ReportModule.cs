@@ -30,7 +30,7 @@ namespace Core.Nancy
 
             _XmlHttpClient = new HttpClient()
             {
-                BaseAddress = new Uri(String.Format("http://{0}:{1}/rk7xmlmod",
+                BaseAddress = new Uri(String.Format("https://{0}:{1}/rk7xmlmod",
                 _Config.XmlInterfaceIp,
                 _Config.XmlInterfacePort)),
                 DefaultRequestHeaders =
