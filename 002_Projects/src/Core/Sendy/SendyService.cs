@@ -127,7 +127,7 @@ namespace Core.Sendy.Services
 
             try
             { 
-                var response = await xmlApi.GetDataFromXmlInterface<RK7QueryResult<MidSystemInfo>>(XmlQueryCreator.AnyCmd("<RK7Query><RK7CMD CMD=\"GetMidInfo\"/></RK7Query>"));
+                var response = await xmlApi.GetDataFromXmlInterface<RK7QueryResult<MidSystemInfo>>(XmlQueryCreator.AnyCmd("GetMidInfo"));
 
                 midInfo = response?.AnyData;
             }
