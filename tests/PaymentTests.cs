@@ -27,11 +27,6 @@ namespace Ralvavio.Fennovex.Tests
             _dll = dll;
         }
 
-        private static string Payments(int sendySum, int cashSum = 0)
-        {
-            return $@"<CHECKPAYMENTS><PAYMENT code=""29"" interface=""1"" sum=""{sendySum}""/><PAYMENT code=""1"" interface=""1"" sum=""{cashSum}""/></CHECKPAYMENTS>";
-        }
-
         private static void Accepted(byte[] check)
         {
             Assert.Equal(0, CashStation.Transactions(check, out _));
@@ -61,11 +56,6 @@ namespace Ralvavio.Fennovex.Tests
             return Served(@"""GuestToken"":""" + token);
         }
 
-        private string GuestToken()
-        {
-            return Regex.Match(_dll.Guest("tokens"), @"""Token"":""(\w+)""").Groups[1].Value;
-        }
-
         /// <summary>Prints the bill and answers the number of its invoice, from its QR.</summary>
         private string PrintBill(Guid order, int checkNum, out XElement document)
         {
@@ -86,7 +76,7 @@ namespace Ralvavio.Fennovex.Tests
         /// <summary>A sale with a new guest token: answers the token and the number of its invoice.</summary>
         private string SellWithToken(Guid order, int checkNum, string payments, out string number)
         {
-            string token = GuestToken();
+            string token = _dll.GuestToken();
             Accepted(StartedDll.Check(Sale, order, checkNum, payments, StartedDll.Cards(token)));
             number = Regex.Match(Charge(token), @"""Number"":(\d+)").Groups[1].Value;
             return token;
@@ -135,7 +125,7 @@ namespace Ralvavio.Fennovex.Tests
             PayBill(order, 204);
             int invoices = Served("POST /terminals/T1/invoices {", "");
 
-            Accepted(StartedDll.Check(Sale, order, 204, BillData + Payments(250), StartedDll.Cards("guest")));
+            Accepted(StartedDll.Check(Sale, order, 204, BillData + StartedDll.Payments(250), StartedDll.Cards("guest")));
             Assert.Equal(invoices, Served("POST /terminals/T1/invoices {", ""));
         }
 
@@ -143,7 +133,7 @@ namespace Ralvavio.Fennovex.Tests
         public void SaleWithAGuestTokenChargesTheSendyPayments()
         {
             var order = Guid.NewGuid();
-            string token = SellWithToken(order, 205, Payments(150), out _);
+            string token = SellWithToken(order, 205, StartedDll.Payments(150), out _);
 
             Assert.Contains(@"""Amount"":15000,", Charge(token));
             Assert.Contains(@"-> 200 {""QR"":null,""Paid"":true", Charge(token));
@@ -154,28 +144,28 @@ namespace Ralvavio.Fennovex.Tests
         public void SaleRefusals_WrongToken_CardScannedTwice_NoPdsInterface()
         {
             Assert.Equal("Был отсканирован неверный QR или его время истекло",
-                Refusal(StartedDll.Check(Sale, Guid.NewGuid(), 206, Payments(150), StartedDll.Cards("never-issued"))));
+                Refusal(StartedDll.Check(Sale, Guid.NewGuid(), 206, StartedDll.Payments(150), StartedDll.Cards("never-issued"))));
 
-            string token = GuestToken();
+            string token = _dll.GuestToken();
             Assert.Equal("QR был отсканирован несколько раз",
-                Refusal(StartedDll.Check(Sale, Guid.NewGuid(), 206, Payments(150), StartedDll.Cards(token, token))));
+                Refusal(StartedDll.Check(Sale, Guid.NewGuid(), 206, StartedDll.Payments(150), StartedDll.Cards(token, token))));
 
             Assert.StartsWith("Не найден интерфейс ПДС",
-                Refusal(StartedDll.Check(Sale, Guid.NewGuid(), 206, Payments(150), StartedDll.Cards())));
+                Refusal(StartedDll.Check(Sale, Guid.NewGuid(), 206, StartedDll.Payments(150), StartedDll.Cards())));
         }
 
         [Fact]
         public void ReturnIsReversedByTheGuestTokenOrByTheOrder_NoMoreThanIsLeft()
         {
             var order = Guid.NewGuid();
-            string token = SellWithToken(order, 207, Payments(150), out string number);
+            string token = SellWithToken(order, 207, StartedDll.Payments(150), out string number);
 
-            Accepted(StartedDll.Check(Return, order, 207, Payments(100), StartedDll.Cards(token)));
+            Accepted(StartedDll.Check(Return, order, 207, StartedDll.Payments(100), StartedDll.Cards(token)));
             Assert.Equal("Невозможно провести операцию возврата на указанную сумму",
-                Refusal(StartedDll.Check(Return, order, 207, Payments(100), StartedDll.Cards())));
-            Accepted(StartedDll.Check(SaleRollback, order, 207, Payments(50), StartedDll.Cards()));
+                Refusal(StartedDll.Check(Return, order, 207, StartedDll.Payments(100), StartedDll.Cards())));
+            Accepted(StartedDll.Check(SaleRollback, order, 207, StartedDll.Payments(50), StartedDll.Cards()));
             Assert.Equal("Невозможно провести операцию возврата",
-                Refusal(StartedDll.Check(Return, order, 207, Payments(50), StartedDll.Cards())));
+                Refusal(StartedDll.Check(Return, order, 207, StartedDll.Payments(50), StartedDll.Cards())));
 
             Assert.Equal(2, Served($"POST /terminals/T1/invoices/{number}/reversal", "200"));
         }
@@ -200,10 +190,10 @@ namespace Ralvavio.Fennovex.Tests
         public void Rules_OnlyPaymentsInTheSendyCurrencyCount()
         {
             var order = Guid.NewGuid();
-            string token = SellWithToken(order, 209, Payments(150, 100), out string number);
+            string token = SellWithToken(order, 209, StartedDll.Payments(150, 100), out string number);
             Assert.Contains(@"""Amount"":15000,", Charge(token));
 
-            Accepted(StartedDll.Check(Return, order, 209, Payments(0, 100), StartedDll.Cards(token)));
+            Accepted(StartedDll.Check(Return, order, 209, StartedDll.Payments(0, 100), StartedDll.Cards(token)));
             Assert.Equal(0, Served($"POST /terminals/T1/invoices/{number}/reversal", ""));
         }
 
@@ -216,14 +206,14 @@ namespace Ralvavio.Fennovex.Tests
             string number;
             try
             {
-                token = SellWithToken(order, 210, Payments(150), out number);
+                token = SellWithToken(order, 210, StartedDll.Payments(150), out number);
             }
             finally
             {
                 _dll.Sendy.Backdate = TimeSpan.Zero;
             }
 
-            Accepted(StartedDll.Check(Return, order, 210, Payments(150), StartedDll.Cards(token)));
+            Accepted(StartedDll.Check(Return, order, 210, StartedDll.Payments(150), StartedDll.Cards(token)));
             Assert.Equal(1, Served($"POST /terminals/T1/invoices/{number}/reversal", "200"));
         }
     }

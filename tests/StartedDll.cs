@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Core.Configuration;
 using Core.DB;
@@ -31,10 +32,14 @@ namespace Ralvavio.Fennovex.Tests
 
         public readonly SendyServer Sendy;
         public readonly Rk7XmlServer Rk7 = new Rk7XmlServer(Rk7Port, "rk7", "rk7", 7, "199990001") { Log = new StringWriter() };
+        public readonly int ReportPort = FreePort();
         private readonly string _sendyUrl;
 
         /// <summary>The requests that the payment service's stand-in served.</summary>
         public readonly StringWriter SendyLog = new StringWriter();
+
+        /// <summary>The requests that the licence server's stand-in refused.</summary>
+        public readonly StringWriter LicenseLog = new StringWriter();
 
         public StartedDll()
         {
@@ -46,17 +51,20 @@ namespace Ralvavio.Fennovex.Tests
             Sendy = new SendyServer(_sendyUrl, new Dictionary<string, string> { [TerminalNumber] = "1111" }) { Log = SendyLog };
             Sendy.Start();
             Rk7.Start();
+            string licenseUrl = $"http://localhost:{FreePort()}/";
+            new LicenseServer(licenseUrl) { Log = LicenseLog }.Start();
             TerminalConfig.SaveConfig(new TerminalConfig
             {
                 Number = TerminalNumber,
                 Code = "1111",
                 OnlineDiscountCode = OnlineDiscountCode,
                 SendyUrl = _sendyUrl,
+                LicenseUrl = licenseUrl,
                 XmlInterfaceIp = "localhost",
                 XmlInterfacePort = Rk7Port,
                 XmlInterfaceUser = "rk7",
                 XmlInterfacePassword = "rk7",
-                ReportPort = FreePort(),
+                ReportPort = ReportPort,
                 CheckInvoiceStatusInterval = 1,
                 PaySystems = new List<TerminalConfig.PaySystem>
                 {
@@ -85,11 +93,22 @@ namespace Ralvavio.Fennovex.Tests
             }
         }
 
-        /// <summary>A check as the cash station hands it over, in shift 5.</summary>
-        public static byte[] Check(int chmode, Guid order, int checkNum, string data, string extInfo = "")
+        public string GuestToken()
+        {
+            return Regex.Match(Guest("tokens"), @"""Token"":""(\w+)""").Groups[1].Value;
+        }
+
+        /// <summary>A check as the cash station hands it over, by default in shift 5 (RK7's current shift is 7).</summary>
+        public static byte[] Check(int chmode, Guid order, int checkNum, string data, string extInfo = "", int shift = 5)
         {
             return Encoding.UTF8.GetBytes($@"<?xml version=""1.0"" encoding=""utf-8""?>
-<CHECK stationcode=""1"" restaurantcode=""1"" chmode=""{chmode}"" shiftnum=""5"">{extInfo}<CHECKDATA checknum=""{checkNum}"" orderguid=""{order:B}"">{data}</CHECKDATA></CHECK>");
+<CHECK stationcode=""1"" restaurantcode=""1"" chmode=""{chmode}"" shiftnum=""{shift}"">{extInfo}<CHECKDATA checknum=""{checkNum}"" orderguid=""{order:B}"">{data}</CHECKDATA></CHECK>");
+        }
+
+        /// <summary>The check's payments: in the Sendy currency through the PDS interface, and in cash.</summary>
+        public static string Payments(int sendySum, int cashSum = 0)
+        {
+            return $@"<CHECKPAYMENTS><PAYMENT code=""29"" interface=""1"" sum=""{sendySum}""/><PAYMENT code=""1"" interface=""1"" sum=""{cashSum}""/></CHECKPAYMENTS>";
         }
 
         /// <summary>The EXTINFO of the PDS interface (code 1) with the cards scanned, or of another interface when none.</summary>
