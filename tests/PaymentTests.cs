@@ -45,11 +45,6 @@ namespace Ralvavio.Fennovex.Tests
             return _dll.SendyRequests().Split('\n').First(line => line.Contains(text));
         }
 
-        private int Served(string request, string answer)
-        {
-            return Regex.Matches(_dll.SendyRequests(), Regex.Escape(request) + ".* -> " + answer).Count;
-        }
-
         /// <summary>The stand-in's line of the charge with the guest token.</summary>
         private string Charge(string token)
         {
@@ -99,9 +94,9 @@ namespace Ralvavio.Fennovex.Tests
             byte[] cancel = StartedDll.Check(CancelBill, order, 202, BillData);
 
             Accepted(cancel);
-            Assert.Equal(1, Served($"POST /terminals/T1/invoices/{number}/cancel", "200"));
+            Assert.Equal(1, _dll.Served($"POST /terminals/T1/invoices/{number}/cancel", "200"));
             Accepted(cancel);
-            Assert.Equal(1, Served($"POST /terminals/T1/invoices/{number}/cancel", @"400 {""Code"":600"));
+            Assert.Equal(1, _dll.Served($"POST /terminals/T1/invoices/{number}/cancel", @"400 {""Code"":600"));
             Assert.DoesNotContain(DBContext.GetInvoice(), invoice => invoice.RkGuid == order.ToString());
         }
 
@@ -113,7 +108,7 @@ namespace Ralvavio.Fennovex.Tests
 
             lock (_dll.Rk7)
                 Assert.Contains($"Оплачено картой по системе 'Sendy' {250d:F2} р.", _dll.Rk7.Messages);
-            Assert.Equal(1, Served($"POST /terminals/T1/invoices/{number}/reversal", "200"));
+            Assert.Equal(1, _dll.Served($"POST /terminals/T1/invoices/{number}/reversal", "200"));
             Assert.Contains(@"""Amount"":25000,", Served($"invoices/{number}/reversal"));
             Assert.DoesNotContain(DBContext.GetInvoice(), invoice => invoice.RkGuid == order.ToString());
         }
@@ -123,10 +118,10 @@ namespace Ralvavio.Fennovex.Tests
         {
             var order = Guid.NewGuid();
             PayBill(order, 204);
-            int invoices = Served("POST /terminals/T1/invoices {", "");
+            int invoices = _dll.Served("POST /terminals/T1/invoices {");
 
             Accepted(StartedDll.Check(Sale, order, 204, BillData + StartedDll.Payments(250), StartedDll.Cards("guest")));
-            Assert.Equal(invoices, Served("POST /terminals/T1/invoices {", ""));
+            Assert.Equal(invoices, _dll.Served("POST /terminals/T1/invoices {"));
         }
 
         [Fact]
@@ -167,7 +162,7 @@ namespace Ralvavio.Fennovex.Tests
             Assert.Equal("Невозможно провести операцию возврата",
                 Refusal(StartedDll.Check(Return, order, 207, StartedDll.Payments(50), StartedDll.Cards())));
 
-            Assert.Equal(2, Served($"POST /terminals/T1/invoices/{number}/reversal", "200"));
+            Assert.Equal(2, _dll.Served($"POST /terminals/T1/invoices/{number}/reversal", "200"));
         }
 
         [Fact]
@@ -194,7 +189,7 @@ namespace Ralvavio.Fennovex.Tests
             Assert.Contains(@"""Amount"":15000,", Charge(token));
 
             Accepted(StartedDll.Check(Return, order, 209, StartedDll.Payments(0, 100), StartedDll.Cards(token)));
-            Assert.Equal(0, Served($"POST /terminals/T1/invoices/{number}/reversal", ""));
+            Assert.Equal(0, _dll.Served($"POST /terminals/T1/invoices/{number}/reversal"));
         }
 
         [Fact]
@@ -214,7 +209,7 @@ namespace Ralvavio.Fennovex.Tests
             }
 
             Accepted(StartedDll.Check(Return, order, 210, StartedDll.Payments(150), StartedDll.Cards(token)));
-            Assert.Equal(1, Served($"POST /terminals/T1/invoices/{number}/reversal", "200"));
+            Assert.Equal(1, _dll.Served($"POST /terminals/T1/invoices/{number}/reversal", "200"));
         }
     }
 }

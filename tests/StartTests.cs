@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using Core.DB;
 using Core.DB.Models;
 using Xunit;
@@ -16,8 +15,6 @@ namespace Ralvavio.Fennovex.Tests
             _dll = dll;
         }
 
-        private int Count(string request) => Regex.Matches(_dll.SendyRequests(), Regex.Escape(request)).Count;
-
         [Fact]
         public void StartRegistersTheTerminal_ASecondStartReadsItsSettings()
         {
@@ -25,14 +22,14 @@ namespace Ralvavio.Fennovex.Tests
             Assert.Equal(StartedDll.TerminalNumber, terminal.Number);
             Assert.Equal("SENDY-T1-", terminal.QR);
             Assert.Equal(TerminalState.Active, terminal.TerminalState);
-            Assert.Equal(1, Count("POST /terminals/T1/registration"));
+            Assert.Equal(1, _dll.Served("POST /terminals/T1/registration"));
 
-            int settingsRead = Count("GET /terminals/T1 ");
+            int settingsRead = _dll.Served("GET /terminals/T1 ");
             Dll.Done();
             Dll.Init();
-            StartedDll.WaitUntil(() => Count("GET /terminals/T1 ") > settingsRead);
+            StartedDll.WaitUntil(() => _dll.Served("GET /terminals/T1 ") > settingsRead);
 
-            Assert.Equal(1, Count("POST /terminals/T1/registration"));
+            Assert.Equal(1, _dll.Served("POST /terminals/T1/registration"));
             Assert.Equal(TerminalState.Active, DBContext.LoadTerminalInfo().TerminalState);
         }
     }

@@ -82,6 +82,12 @@ namespace Ralvavio.Fennovex.Tests
                 return SendyLog.ToString();
         }
 
+        /// <summary>How many of the payment service stand-in's requests start so and got that answer.</summary>
+        public int Served(string request, string answer = "")
+        {
+            return Regex.Matches(SendyRequests(), Regex.Escape(request) + ".* -> " + answer).Count;
+        }
+
         /// <summary>Calls the guest's side of the payment service's stand-in.</summary>
         public string Guest(string path, string body = "")
         {
