@@ -32,11 +32,12 @@ namespace Ralvavio.Fennovex.Tests
             Assert.Equal(0, CashStation.Transactions(StartedDll.Check(3, order, 301, StartedDll.Payments(50), StartedDll.Cards(), 7), out _));
 
             string page = Report();
-            Assert.StartsWith("<html>Смена 7\n\n<h4>SENDY\n\n", page);
+            Assert.StartsWith("<html>Смена 7<br><br><h4>SENDY</h4><br><br>", page);
             Assert.Single(Regex.Matches(page, "<h4>"));
-            Assert.Contains("Offline\nКоличество: 1\nСумма: 150\n\n", page);
-            Assert.Contains("Reversal\nКоличество: 1\nСумма: 50\n\n", page);
-            Assert.Contains("Всего заказов: 2\nНа общую сумму: 100\n", page);
+            Assert.Contains("Offline<br>Количество: 1<br>Сумма: 150<br><br>", page);
+            Assert.Contains("Reversal<br>Количество: 1<br>Сумма: 50<br><br>", page);
+            Assert.Contains("Всего заказов: 2<br>На общую сумму: 100<br>", page);
+            Assert.DoesNotContain("\n", page);
             Assert.EndsWith("</html>", page);
         }
 

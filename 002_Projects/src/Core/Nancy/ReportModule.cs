@@ -53,7 +53,7 @@ namespace Core.Nancy
 
         private string HtmlTag(string content)
         {
-            return "<html>" + content + "</html>";
+            return "<html>" + content.Replace(Environment.NewLine, "<br>") + "</html>";
         }
 
         private async Task<long?> GetCurrentShift()
@@ -88,7 +88,7 @@ namespace Core.Nancy
 
                 if (previous != e.System)
                 {
-                    sb.AppendLine("<h4>" + e.System.ToUpper());
+                    sb.AppendLine("<h4>" + e.System.ToUpper() + "</h4>");
                     sb.AppendLine();
 
                     previous = e.System;
