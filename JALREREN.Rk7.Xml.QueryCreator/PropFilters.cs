@@ -4,8 +4,5 @@ namespace JALREREN.Rk7.Xml.QueryCreator
 {
 	public class PropFilters : Dictionary<string, string>
 	{
-		public PropFilters()
-		{
-		}
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using Core.Sendy.Models.Requests;
 namespace Core.Configuration;
@@ -20,12 +19,10 @@ public class TerminalConfig
 
 		public PayType PayType
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return payType;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				payType = value;
@@ -34,12 +31,10 @@ public class TerminalConfig
 
 		public bool IsActive
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return isActive;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				isActive = value;
@@ -48,12 +43,10 @@ public class TerminalConfig
 
 		public ushort DiscountCode
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return discountCode;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				discountCode = value;
@@ -62,21 +55,14 @@ public class TerminalConfig
 
 		public string DiscountName
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return discountName;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				discountName = value;
 			}
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		public PaySystem()
-		{
 		}
 	}
 
@@ -141,12 +127,10 @@ public class TerminalConfig
 	[DefaultValue("123456")]
 	public string TerminalSerialNumber
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return terminalSerialNumber;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			terminalSerialNumber = value;
@@ -155,12 +139,10 @@ public class TerminalConfig
 
 	public string Number
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return number;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			number = value;
@@ -169,12 +151,10 @@ public class TerminalConfig
 
 	public string Code
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return code;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			code = value;
@@ -183,12 +163,10 @@ public class TerminalConfig
 
 	public int Timeout
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return timeout;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			timeout = value;
@@ -197,12 +175,10 @@ public class TerminalConfig
 
 	public int CheckInvoiceStatusInterval
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return checkInvoiceStatusInterval;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			checkInvoiceStatusInterval = value;
@@ -211,12 +187,10 @@ public class TerminalConfig
 
 	public int InvoiceLifeTime
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return invoiceLifeTime;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			invoiceLifeTime = value;
@@ -225,12 +199,10 @@ public class TerminalConfig
 
 	public ushort OnlineDiscountCode
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return onlineDiscountCode;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			onlineDiscountCode = value;
@@ -239,12 +211,10 @@ public class TerminalConfig
 
 	public string OnlineDiscountName
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return onlineDiscountName;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			onlineDiscountName = value;
@@ -253,12 +223,10 @@ public class TerminalConfig
 
 	public int PDSInterfaceCode
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return pdsInterfaceCode;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			pdsInterfaceCode = value;
@@ -267,12 +235,10 @@ public class TerminalConfig
 
 	public string PDSInterfaceName
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return pdsInterfaceName;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			pdsInterfaceName = value;
@@ -281,12 +247,10 @@ public class TerminalConfig
 
 	public int SendyCurrencyCode
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return sendyCurrencyCode;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			sendyCurrencyCode = value;
@@ -295,12 +259,10 @@ public class TerminalConfig
 
 	public string SendyCurrencyName
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return sendyCurrencyName;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			sendyCurrencyName = value;
@@ -310,12 +272,10 @@ public class TerminalConfig
 	[DefaultValue(false)]
 	public bool UseProxy
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return useProxy;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			useProxy = value;
@@ -325,12 +285,10 @@ public class TerminalConfig
 	[DefaultValue("127.0.0.1")]
 	public string ProxyIp
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return proxyIp;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			proxyIp = value;
@@ -340,12 +298,10 @@ public class TerminalConfig
 	[DefaultValue(8888)]
 	public int ProxyPort
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return proxyPort;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			proxyPort = value;
@@ -355,12 +311,10 @@ public class TerminalConfig
 	[Obsolete]
 	public int PrepayReasonCode
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return prepayReasonCode;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			prepayReasonCode = value;
@@ -370,12 +324,10 @@ public class TerminalConfig
 	[Obsolete]
 	public string PrepayReasonName
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return prepayReasonName;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			prepayReasonName = value;
@@ -384,12 +336,10 @@ public class TerminalConfig
 
 	public string XmlInterfaceIp
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return xmlInterfaceIp;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			xmlInterfaceIp = value;
@@ -398,12 +348,10 @@ public class TerminalConfig
 
 	public int XmlInterfacePort
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return xmlInterfacePort;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			xmlInterfacePort = value;
@@ -412,12 +360,10 @@ public class TerminalConfig
 
 	public int ReportPort
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return reportPort;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			reportPort = value;
@@ -426,12 +372,10 @@ public class TerminalConfig
 
 	public int CashierCode
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return cashierCode;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			cashierCode = value;
@@ -440,12 +384,10 @@ public class TerminalConfig
 
 	public string CashierName
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return cashierName;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			cashierName = value;
@@ -454,12 +396,10 @@ public class TerminalConfig
 
 	public string XmlInterfaceUser
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return xmlInterfaceUser;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			xmlInterfaceUser = value;
@@ -468,12 +408,10 @@ public class TerminalConfig
 
 	public string XmlInterfacePassword
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return xmlInterfacePassword;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			xmlInterfacePassword = value;
@@ -482,12 +420,10 @@ public class TerminalConfig
 
 	public long ChequeNumber
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return chequeNumber;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			chequeNumber = value;
@@ -496,12 +432,10 @@ public class TerminalConfig
 
 	public int SeqNumber
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return seqNumber;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			seqNumber = value;
@@ -510,12 +444,10 @@ public class TerminalConfig
 
 	public List<PaySystem> PaySystems
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return paySystems;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			paySystems = value;
@@ -524,12 +456,10 @@ public class TerminalConfig
 
 	public string SendyUrl
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return sendyUrl;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			sendyUrl = value;
@@ -538,19 +468,16 @@ public class TerminalConfig
 
 	public string LicenseUrl
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
 			return licenseUrl;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
 			licenseUrl = value;
 		}
 	}
 
-	[MethodImpl(MethodImplOptions.NoInlining)]
 	public static void SaveConfig(TerminalConfig config)
 	{
 		XmlSerializer xmlSerializer = new XmlSerializer(typeof(TerminalConfig));
@@ -558,7 +485,6 @@ public class TerminalConfig
 		xmlSerializer.Serialize(stream, config);
 	}
 
-	[MethodImpl(MethodImplOptions.NoInlining)]
 	public static TerminalConfig LoadConfig()
 	{
 		if (!File.Exists(Resources.LookupTable.xdt6ZLbFY1(11846)))
@@ -585,7 +511,6 @@ public class TerminalConfig
 		return terminalConfig;
 	}
 
-	[MethodImpl(MethodImplOptions.NoInlining)]
 	public TerminalConfig()
 	{
 		timeout = 20;

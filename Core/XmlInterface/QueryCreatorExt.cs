@@ -21,7 +21,6 @@ namespace Core.XmlInterface
     /// <param name="restCode">Код ресторана.</param>
     /// <param name="seqNumber">Порядковый номер выполнения операции.</param>
     /// <returns>XML-документ запроса на внесение предоплаты.</returns>
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public static XmlDocument CreatePrepay(Guid orderGuid, int sum, string virtualCardCode, 
       int currencyCode, int prepayReasonCode, string licenseToken, string restCode, int seqNumber)
     {
@@ -74,7 +73,6 @@ namespace Core.XmlInterface
     /// <param name="restCode">Код ресторана.</param>
     /// <param name="seqNumber">Порядковый номер запроса.</param>
     /// <returns>XML-документ запроса.</returns>
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public static XmlDocument CreatePay(Guid orderGuid, int sum, string virtualCardCode,
       int currencyCode, int interfaceCode, int stationCode, int cashierCode, string licenseToken, 
       string restCode, int seqNumber)
@@ -124,7 +122,6 @@ namespace Core.XmlInterface
     /// </summary>
     /// <param name="message">Текст сообщения.</param>
     /// <returns>XML-документ с сообщением.</returns>
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public static XmlDocument CreateWaiterMessage(string message)
     {
       XmlElement baseElement;
@@ -143,7 +140,6 @@ namespace Core.XmlInterface
     /// <param name="info">Информация о лицензии.</param>
     /// <param name="restCode">Код ресторана.</param>
     /// <returns>XML-документ регистрации.</returns>
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public static XmlDocument GetXMLLicenseInstanceSeqNumber(Core.License.LicenseInfo info, string restCode)
     {
       XmlElement baseElement;

@@ -31,7 +31,6 @@ namespace Core.XmlInterface
     /// </summary>
     /// <param name="userName">Имя пользователя.</param>
     /// <param name="password">Пароль.</param>
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public static AuthenticationHeaderValue GetAuthHeader(string userName, string password)
     {
       var auth = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password)));
@@ -43,7 +42,6 @@ namespace Core.XmlInterface
     /// Создает экземпляр класса обертки Rk7Api для упрощенного доступа к XML-интерфейсу транспортного сервера.
     /// </summary>
     /// <param name="cli">Клиент HTTP с настройками подключения.</param>
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public Rk7Api(HttpClient cli)
     {
       _httpClient = cli;
@@ -56,7 +54,6 @@ namespace Core.XmlInterface
     /// </summary>
     /// <param name="postedData">XML с данными запроса к транспортному интерфейсу.</param>
     /// <returns>Ответ от транспортного сервера в виде строки XML.</returns>
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     async System.Threading.Tasks.Task<string> GetResponseBodyInXmlStringFromServer(XmlDocument postedData)
     {
       if (_httpClient == null || _httpClient.BaseAddress == null)
@@ -108,7 +105,6 @@ namespace Core.XmlInterface
     /// </summary>
     /// <param name="xml">XML-строка.</param>
     /// <returns>Очищенная от реквизитов лицензии XML-строка.</returns>
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     string RemoveXmlCredentials(string xml)
     {
       if (_logVerbose)
@@ -137,7 +133,6 @@ namespace Core.XmlInterface
     /// </summary>
     /// <typeparam name="T">Тип объекта для результата запроса.</typeparam>
     /// <param name="xml">XML документ с данными запроса к интерфейсу.</param>
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public async System.Threading.Tasks.Task<T> GetDataFromXmlInterface<T>(XmlDocument xml) where T : RK7QueryResultBase
     {
       string response = await GetResponseBodyInXmlStringFromServer(xml);
@@ -162,7 +157,6 @@ namespace Core.XmlInterface
     /// Возвращает асинхронно список справочника указанного типа, полученный с сервера посредством транспортного интерфейса.
     /// </summary>
     /// <param name="xml">XML-документ запроса к интерфейсу.</param>
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public async System.Threading.Tasks.Task<List<T>> GetRefData<T>(XmlDocument xml)
     {
       RK7QueryResultRef<T> result = await GetDataFromXmlInterface<RK7QueryResultRef<T>>(xml);
@@ -176,7 +170,6 @@ namespace Core.XmlInterface
     /// <typeparam name="T">Тип справочника.</typeparam>
     /// <param name="xml">XML-документ запроса к интерфейсу.</param>
     /// <returns>Первая запись справочника запрошенного типа.</returns>
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public async System.Threading.Tasks.Task<T> GetRefDataFirst<T>(XmlDocument xml)
     {
       return (await GetRefData<T>(xml)).First<T>();
