@@ -481,19 +481,19 @@ public class TerminalConfig
 	public static void SaveConfig(TerminalConfig config)
 	{
 		XmlSerializer xmlSerializer = new XmlSerializer(typeof(TerminalConfig));
-		using FileStream stream = new FileStream(Resources.LookupTable.xdt6ZLbFY1(11846), FileMode.Create);
+		using FileStream stream = new FileStream(Resources.LookupTable.GetString(11846), FileMode.Create);
 		xmlSerializer.Serialize(stream, config);
 	}
 
 	public static TerminalConfig LoadConfig()
 	{
-		if (!File.Exists(Resources.LookupTable.xdt6ZLbFY1(11846)))
+		if (!File.Exists(Resources.LookupTable.GetString(11846)))
 		{
 			return null;
 		}
 		TerminalConfig terminalConfig = null;
 		XmlSerializer xmlSerializer = new XmlSerializer(typeof(TerminalConfig));
-		using (FileStream stream = new FileStream(Resources.LookupTable.xdt6ZLbFY1(11846), FileMode.Open))
+		using (FileStream stream = new FileStream(Resources.LookupTable.GetString(11846), FileMode.Open))
 		{
 			terminalConfig = (TerminalConfig)xmlSerializer.Deserialize(stream);
 		}
@@ -519,7 +519,7 @@ public class TerminalConfig
 		onlineDiscountCode = 47;
 		pdsInterfaceCode = 1;
 		sendyCurrencyCode = 29;
-		proxyIp = Resources.LookupTable.xdt6ZLbFY1(11870);
+		proxyIp = Resources.LookupTable.GetString(11870);
 		proxyPort = 8888;
 		prepayReasonCode = 4;
 		paySystems = new List<PaySystem>();

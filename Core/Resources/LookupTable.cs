@@ -7,7 +7,7 @@ internal static class LookupTable
 	/// <summary>
 	/// Строковые ресурсы по их номеру.
 	/// </summary>
-	public static string xdt6ZLbFY1(int id)
+	public static string GetString(int id)
 	{
 		switch (id)
 		{
