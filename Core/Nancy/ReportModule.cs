@@ -59,7 +59,7 @@ namespace Core.Nancy
         private async Task<long?> GetCurrentShift()
         {
             var rk7Api = new Rk7Api(_XmlHttpClient);
-            var shiftQuery = await rk7Api.GetDataFromXmlInterface<RK7QueryResult<SystemInfo2>>(XmlQueryCreator.AnyCmd("SYSTEM_INFO"));
+            var shiftQuery = await rk7Api.GetDataFromXmlInterface<RK7QueryResult<SystemInfo>>(XmlQueryCreator.AnyCmd("SYSTEM_INFO"));
 
             if (shiftQuery.AnyData != null && shiftQuery.AnyData.CashGroup == null)
             {

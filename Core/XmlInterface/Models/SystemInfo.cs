@@ -2,7 +2,7 @@ using System.Xml.Serialization;
 
 namespace Core.XmlInterface.Models;
 
-public class SystemInfo2
+public class SystemInfo
 {
     [XmlElement("CashGroup")]
     public CashGroup CashGroup { get; set; }
