@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Core;
 using Core.Configuration;
+using Core.Sendy.Models.Responses;
 using Core.Sendy.Services;
 using Core.XmlInterface;
 using Ralvavio.Fennovex.Models;
@@ -273,7 +274,7 @@ namespace Ralvavio.Fennovex
 
                 if (fennovexEx!=null )
                 {
-                    if (fennovexEx.Code == 700)
+                    if (fennovexEx.Code == (int)SendyErrors.InvalidQrError)
                     {
                         throw new Exception( "Был отсканирован неверный QR или его время истекло");
                     }

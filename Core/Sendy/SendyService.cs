@@ -50,14 +50,14 @@ namespace Core.Sendy.Services
         private string _securityKey;
         private readonly HashSet<int> _notProcessedErrors = new HashSet<int>
         {
-            605,
-            609,
-            408,
-            701,
-            404,
-            600,
-            700,
-            500,
+            (int)SendyErrors.InvoiceCanceledGuest,
+            (int)SendyErrors.InvoiceCanceledTerminal,
+            (int)SendyErrors.InvoiceTimeout,
+            (int)SendyErrors.PaySystemError,
+            (int)SendyErrors.InvoiceNotFound,
+            (int)SendyErrors.InvoiceAlreadyCanceled,
+            (int)SendyErrors.InvalidQrError,
+            (int)SendyErrors.InternalError,
         };
 
         #region Cache
@@ -222,7 +222,7 @@ namespace Core.Sendy.Services
             }
             catch (SendyException ex)
             {
-                if (ex.Code == 301 && Terminal != null)
+                if (ex.Code == (int)SendyErrors.TerminalAlreadyActivated && Terminal != null)
                 {
                     Terminal.State = (int)TerminalState.Active;
                     DBContext.SaveTerminalInfo(Terminal);
@@ -255,7 +255,7 @@ namespace Core.Sendy.Services
                 }
                 catch (SendyException ex)
                 {
-                    if (ex.Code == 401)
+                    if (ex.Code == (int)SendyErrors.NeedActivation)
                     {
                         unauthorized = true;
                     }
@@ -396,7 +396,7 @@ namespace Core.Sendy.Services
                     Summ = sum,
                     Status = (int)InvoiceStatus.NotPaid,
                     QR = response.QR,
-                    PayType = 1,
+                    PayType = (int)InvoicePayType.online,
                     Station = stationCode
                 };
 
@@ -444,8 +444,8 @@ namespace Core.Sendy.Services
                     SendyNumber = number,
                     Summ = sum,
                     GuestToken = token,
-                    Status = 0,
-                    PayType = 0,
+                    Status = (int)InvoiceStatus.Created,
+                    PayType = (int)InvoicePayType.offline,
                     Station = stationCode
                 };
 
@@ -488,7 +488,7 @@ namespace Core.Sendy.Services
                 }
                 catch (SendyException ex)
                 {
-                    if (ex.Code == 409 || _notProcessedErrors.Contains(ex.Code))
+                    if (ex.Code == (int)SendyErrors.InvoiceAlreadyExists || _notProcessedErrors.Contains(ex.Code))
                     {
                         lock (_processedInvoicesLock)
                         {
