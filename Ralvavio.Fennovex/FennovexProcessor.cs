@@ -92,26 +92,23 @@ namespace Ralvavio.Fennovex
         
         private double GetCheckSum(InpBufCheck inputBuffer)
         {
-            double checkSum = inputBuffer.CHECKDATA?.CHECKLINES?.LINE
+            return inputBuffer.CHECKDATA?.CHECKLINES?.LINE
                 .Where(x=>x.TypeEnum == LineType.check || x.TypeEnum==LineType.ticket)
                 .Sum(x=>x.Sum) ?? 0;
-            return checkSum;
         }
         
         private double GetCheckDiscountSum(InpBufCheck inputBuffer)
         {
-            double checkSum = inputBuffer.CHECKDATA?.CHECKDISCOUNTS?.DISCOUNT
+            return inputBuffer.CHECKDATA?.CHECKDISCOUNTS?.DISCOUNT
                 .Where(x=>fennovexService.Config.PaySystems?.Any(s=>s.DiscountCode.ToString() == x.Code)==true)
                 .Sum(x=>Convert.ToDouble(x.Sum)) ?? 0;
-            return checkSum;
         }
 
         private double GetCheckSumFromPayments(InpBufCheck inputBuffer)
         {
-            double checkSum = inputBuffer.CHECKDATA?.CHECKPAYMENTS?.PAYMENT
+            return inputBuffer.CHECKDATA?.CHECKPAYMENTS?.PAYMENT
                 .Where(x=>fennovexService.Config.SendyCurrencyCode == x.Code)
                 .Sum(x=>x.Sum) ?? 0;
-            return checkSum;
         }
 
         private TransactionsExResult ReturnNotFennovexResult()
@@ -142,14 +139,12 @@ namespace Ralvavio.Fennovex
                 .CreateQR(fennovexService.OnlinePayment(Convert.ToInt32(checkSum * 100), orderGuid, checkNum, inputBuffer.Stationcode, payType).GetAwaiter().GetResult().QR, $"Оплата {payType}")
                 .OuterXml;
 
-            var transResult = new TransactionsExResult()
+            return new TransactionsExResult()
             {
                 Result = 0,
                 OutBuf = stringXml,
                 OutKind = 1
             };
-
-            return transResult;
         }
 
         private TransactionsExResult ProcessReturn(InpBufCheck inputBuffer)
@@ -178,8 +173,7 @@ namespace Ralvavio.Fennovex
                     inputBuffer.CHECKDATA.Checknum, Convert.ToInt32(checkSum * 100)).GetAwaiter().GetResult();
             }
 
-            var transResult = new TransactionsExResult() { Result = 0 };
-            return transResult;
+            return new TransactionsExResult() { Result = 0 };
         }
 
         private TransactionsExResult ProcessOnlinePrepay(InpBufCheck inputBuffer, Guid payToken)
@@ -266,11 +260,11 @@ namespace Ralvavio.Fennovex
             }
             catch (AggregateException ex)
             {
-                if (ex.InnerExceptions.Where(x=>x.GetType()==typeof(TaskCanceledException)).Cast<TaskCanceledException>().FirstOrDefault()!=null)
+                if (ex.InnerExceptions.Any(x=>x.GetType()==typeof(TaskCanceledException)))
                 {
                     throw new Exception("Таймаут операции превышен");
                 }
-                var fennovexEx = ex.InnerExceptions.Where(x=>x.GetType()==typeof(Core.Sendy.Models.Responses.SendyException)).Cast<Core.Sendy.Models.Responses.SendyException>().FirstOrDefault();
+                var fennovexEx = ex.InnerExceptions.Where(x=>x.GetType()==typeof(SendyException)).Cast<SendyException>().FirstOrDefault();
 
                 if (fennovexEx!=null )
                 {
@@ -284,8 +278,7 @@ namespace Ralvavio.Fennovex
             }
            
 
-            var transResult = new TransactionsExResult() { Result = 0 };
-            return transResult;
+            return new TransactionsExResult() { Result = 0 };
         }
 
         public override TransactionsExResult TransactionsEx(List<RKTransactInfoEx> transactions, string inpBuf)
@@ -296,23 +289,23 @@ namespace Ralvavio.Fennovex
             switch (inputBuffer.ChModeEnum)
             {
                 
-                case global::Ralvavio.Fennovex.Models.ChMode.XMLchmodeSale:
-                case global::Ralvavio.Fennovex.Models.ChMode.XMLchmodeReturnRollback:
+                case ChMode.XMLchmodeSale:
+                case ChMode.XMLchmodeReturnRollback:
                 {
                     return ProcessPay(inputBuffer);
                 }
-                case global::Ralvavio.Fennovex.Models.ChMode.XMLchmodeOrderBill:
+                case ChMode.XMLchmodeOrderBill:
                 {
                     
                     return ProcessBill(inputBuffer);
                 }
-                case global::Ralvavio.Fennovex.Models.ChMode.XMLchmodeSaleRollback:
-                case global::Ralvavio.Fennovex.Models.ChMode.XMLchmodeReturn:
+                case ChMode.XMLchmodeSaleRollback:
+                case ChMode.XMLchmodeReturn:
                 {
                     return ProcessReturn(inputBuffer);
                 }
                 
-                case global::Ralvavio.Fennovex.Models.ChMode.XMLchmodeCancelBill:
+                case ChMode.XMLchmodeCancelBill:
                 {
                     
                     return ProcessCancelBill(inputBuffer);

@@ -43,11 +43,9 @@ namespace Core.Nancy
             {
                 var shift = await GetCurrentShift();
 
-                var data = shift.HasValue
+                return shift.HasValue
                     ? new TextResponse(HtmlTag(await PrintReport(shift.Value)), "text/html; charset=utf-8")
                     : null;
-
-                return data;
             };
         }
 

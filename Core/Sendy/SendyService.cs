@@ -516,9 +516,7 @@ namespace Core.Sendy.Services
 
                 var invoiceId = DBContext.GetInvoiceNumber(guid, sendyId);
 
-                var response = await ReversalByInvoiceNumber(sum, newInvoiceNumber, invoiceId);
-
-                return response;
+                return await ReversalByInvoiceNumber(sum, newInvoiceNumber, invoiceId);
             }
             catch (Exception ex)
             {
@@ -541,9 +539,7 @@ namespace Core.Sendy.Services
                 throw new Exception("Невозможно провести операцию возврата на указанную сумму");
 
 
-            var response = await _request.ReversalInvoice(Terminal.Number, ourInvoiceNumber, sum, reversibleInfo.Date, sendyInvoiceNumber.Value, Terminal.Session, RequestTimeout);
-
-            return response;
+            return await _request.ReversalInvoice(Terminal.Number, ourInvoiceNumber, sum, reversibleInfo.Date, sendyInvoiceNumber.Value, Terminal.Session, RequestTimeout);
         }
 
         public Task<InvoiceResponse> ReversalByQr(string qr, int sum)

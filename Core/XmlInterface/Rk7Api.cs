@@ -33,8 +33,7 @@ namespace Core.XmlInterface
     /// <param name="password">Пароль.</param>
     public static AuthenticationHeaderValue GetAuthHeader(string userName, string password)
     {
-      var auth = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password)));
-      return auth;
+      return new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password)));
     }
     
     
@@ -54,7 +53,7 @@ namespace Core.XmlInterface
     /// </summary>
     /// <param name="postedData">XML с данными запроса к транспортному интерфейсу.</param>
     /// <returns>Ответ от транспортного сервера в виде строки XML.</returns>
-    async System.Threading.Tasks.Task<string> GetResponseBodyInXmlStringFromServer(XmlDocument postedData)
+    async Task<string> GetResponseBodyInXmlStringFromServer(XmlDocument postedData)
     {
       if (_httpClient == null || _httpClient.BaseAddress == null)
       {
@@ -133,7 +132,7 @@ namespace Core.XmlInterface
     /// </summary>
     /// <typeparam name="T">Тип объекта для результата запроса.</typeparam>
     /// <param name="xml">XML документ с данными запроса к интерфейсу.</param>
-    public async System.Threading.Tasks.Task<T> GetDataFromXmlInterface<T>(XmlDocument xml) where T : RK7QueryResultBase
+    public async Task<T> GetDataFromXmlInterface<T>(XmlDocument xml) where T : RK7QueryResultBase
     {
       string response = await GetResponseBodyInXmlStringFromServer(xml);
       T result;
@@ -157,7 +156,7 @@ namespace Core.XmlInterface
     /// Возвращает асинхронно список справочника указанного типа, полученный с сервера посредством транспортного интерфейса.
     /// </summary>
     /// <param name="xml">XML-документ запроса к интерфейсу.</param>
-    public async System.Threading.Tasks.Task<List<T>> GetRefData<T>(XmlDocument xml)
+    public async Task<List<T>> GetRefData<T>(XmlDocument xml)
     {
       RK7QueryResultRef<T> result = await GetDataFromXmlInterface<RK7QueryResultRef<T>>(xml);
 
@@ -170,9 +169,9 @@ namespace Core.XmlInterface
     /// <typeparam name="T">Тип справочника.</typeparam>
     /// <param name="xml">XML-документ запроса к интерфейсу.</param>
     /// <returns>Первая запись справочника запрошенного типа.</returns>
-    public async System.Threading.Tasks.Task<T> GetRefDataFirst<T>(XmlDocument xml)
+    public async Task<T> GetRefDataFirst<T>(XmlDocument xml)
     {
-      return (await GetRefData<T>(xml)).First<T>();
+      return (await GetRefData<T>(xml)).First();
     }
   }
 }
