@@ -9,7 +9,7 @@ using Xunit;
 namespace Ralvavio.Fennovex.Tests
 {
     /// <summary>
-    /// The payment jobs through Ralvavio.TransactionsEx and the invoice watcher, against the stand-ins.
+    /// The payments through Ralvavio.TransactionsEx and the invoice watcher, against the stand-ins.
     /// </summary>
     [Collection("dll")]
     public class PaymentTests
