@@ -11,8 +11,11 @@ fi
 dir="$HOME/.config/.mono/httplistener"
 mkdir -p "$dir"
 if [ ! -f "$dir/localhost.pem" ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost -addext subjectAltName=DNS:localhost \
-    -keyout "$dir/localhost.key" -out "$dir/localhost.pem" 2>/dev/null
+  # Mono's TLS refuses a key whose PVK form pads a number with a zero byte (about one key in seventy): make another.
+  until openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost -addext subjectAltName=DNS:localhost \
+      -keyout "$dir/localhost.key" -out "$dir/localhost.pem" 2>/dev/null &&
+    openssl rsa -in "$dir/localhost.key" -traditional -outform DER 2>/dev/null | openssl asn1parse -inform DER |
+    awk -F' l=' '{split($2, a, " ")} NR == 5 && a[1] < 256 || NR > 5 && a[1] < 128 {bad = 1} END {exit bad}'; do :; done
   cert-sync --user "$dir/localhost.pem"
 fi
 for port in "${ports[@]}"; do
