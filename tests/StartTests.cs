@@ -23,6 +23,7 @@ namespace Ralvavio.Fennovex.Tests
             Assert.Equal("SENDY-T1-", terminal.QR);
             Assert.Equal(TerminalState.Active, terminal.TerminalState);
             Assert.Equal(1, _dll.Served("POST /terminals/T1/registration"));
+            Assert.Equal(1, _dll.Served(@"POST /terminals/T1/registration {""Code"":""1111"",""SerialNumber"":""123456""}"));
 
             int settingsRead = _dll.Served("GET /terminals/T1 ");
             Dll.Done();

@@ -513,6 +513,7 @@ public class TerminalConfig
 
 	public TerminalConfig()
 	{
+		terminalSerialNumber = "123456";
 		timeout = 20;
 		checkInvoiceStatusInterval = 5;
 		invoiceLifeTime = 10;
