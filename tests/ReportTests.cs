@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.Net.Http;
+using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 using Ralvavio.Fennovex.Example;
 using Xunit;
@@ -23,6 +25,13 @@ namespace Ralvavio.Fennovex.Tests
                 return client.GetStringAsync($"http://localhost:{_dll.ReportPort}/report.txt").GetAwaiter().GetResult();
         }
 
+        /// <summary>The open connections of this machine to the port.</summary>
+        private static int Connections(int port)
+        {
+            return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                .Count(connection => connection.RemoteEndPoint.Port == port && connection.State == TcpState.Established);
+        }
+
         [Fact]
         public void ReportPageShowsThePaymentsOfRk7sCurrentShiftPerPaySystem()
         {
@@ -39,6 +48,12 @@ namespace Ralvavio.Fennovex.Tests
             Assert.Contains("Всего заказов: 2<br>На общую сумму: 100<br>", page);
             Assert.DoesNotContain("\n", page);
             Assert.EndsWith("</html>", page);
+
+            int rk7 = Connections(StartedDll.Rk7Port), sendy = Connections(_dll.SendyPort);
+            for (int i = 0; i < 5; i++)
+                Report();
+            Assert.InRange(Connections(StartedDll.Rk7Port), 0, rk7);
+            Assert.InRange(Connections(_dll.SendyPort), 0, sendy + 1);
         }
 
         [Fact]

@@ -34,6 +34,7 @@ namespace Ralvavio.Fennovex.Tests
         public readonly Rk7XmlServer Rk7 = new Rk7XmlServer(Rk7Port, "rk7", "rk7", 7, "199990001") { Log = new StringWriter() };
         public readonly int ReportPort = FreePort();
         private readonly string _sendyUrl;
+        public int SendyPort => new Uri(_sendyUrl).Port;
 
         /// <summary>The requests that the payment service's stand-in served.</summary>
         public readonly StringWriter SendyLog = new StringWriter();

@@ -22,13 +22,13 @@ namespace Core.Nancy
         static readonly Logger _Logger = LogManager.GetCurrentClassLogger();
 
         TerminalConfig _Config;
-        HttpClient _XmlHttpClient;
+        static HttpClient _XmlHttpClient;
 
         public ReportModule()
         {
             _Config = TerminalConfig.LoadConfig() ?? new TerminalConfig();
 
-            _XmlHttpClient = new HttpClient()
+            _XmlHttpClient = _XmlHttpClient ?? new HttpClient()
             {
                 BaseAddress = new Uri(String.Format("https://{0}:{1}/rk7xmlmod",
                 _Config.XmlInterfaceIp,

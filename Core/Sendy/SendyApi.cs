@@ -13,14 +13,17 @@ using Newtonsoft.Json.Linq;
 namespace SendyClient
 {
     /// <summary>
-    /// JSON-клиент платёжного сервиса по адресу SendyUrl.
+    /// JSON-клиент платёжного сервиса по адресу SendyUrl; все экземпляры делят один HTTP-клиент.
     /// </summary>
     public class SendyApi
     {
-        private readonly HttpClient _client;
+        private static HttpClient _client;
 
         public SendyApi()
         {
+            if (_client != null)
+                return;
+
             var config = TerminalConfig.LoadConfig() ?? new TerminalConfig();
             var handler = new HttpClientHandler { UseProxy = config.UseProxy };
             if (config.UseProxy)
