@@ -158,7 +158,7 @@ namespace Ralvavio.Fennovex
             INTERFACE extinfoFennovexInterface = inputBuffer.EXTINFO.INTERFACES.INTERFACE
                 .FirstOrDefault(x => x.Interface == fennovexService.Config.PDSInterfaceCode);
 
-            string qr = extinfoFennovexInterface?.HOLDERS?.ITEM?.First()?.Cardcode;
+            string qr = extinfoFennovexInterface?.HOLDERS?.ITEM?.FirstOrDefault()?.Cardcode;
 
             string OrderGuid = inputBuffer.CHECKDATA.Orderguid.ToString();
             fennovexService.CreateSession(inputBuffer.Shiftnum, OrderGuid).GetAwaiter().GetResult();

@@ -16,6 +16,9 @@ namespace Ralvavio.Fennovex.Tests
     {
         private const int Sale = 1, SaleRollback = 2, Return = 3, Bill = 6, CancelBill = 12;
 
+        /// <summary>The PDS interface's entry with no card in its holders.</summary>
+        private const string NoCards = @"<EXTINFO><INTERFACES><INTERFACE interface=""1""><HOLDERS/></INTERFACE></INTERFACES></EXTINFO>";
+
         /// <summary>250 to pay: the check and ticket lines count, the dish line does not.</summary>
         private const string BillData = @"<CHECKLINES><LINE type=""check"" sum=""200""/><LINE type=""ticket"" sum=""50""/><LINE type=""dish"" sum=""900""/></CHECKLINES>
 <CHECKDISCOUNTS><DISCOUNT code=""47"" sum=""0""/></CHECKDISCOUNTS>";
@@ -158,6 +161,8 @@ namespace Ralvavio.Fennovex.Tests
             Accepted(StartedDll.Check(Return, order, 207, StartedDll.Payments(100), StartedDll.Cards(token)));
             Assert.Equal("Невозможно провести операцию возврата на указанную сумму",
                 Refusal(StartedDll.Check(Return, order, 207, StartedDll.Payments(100), StartedDll.Cards())));
+            Assert.Equal("Невозможно провести операцию возврата на указанную сумму",
+                Refusal(StartedDll.Check(Return, order, 207, StartedDll.Payments(100), NoCards)));
             Accepted(StartedDll.Check(SaleRollback, order, 207, StartedDll.Payments(50), StartedDll.Cards()));
             Assert.Equal("Невозможно провести операцию возврата",
                 Refusal(StartedDll.Check(Return, order, 207, StartedDll.Payments(50), StartedDll.Cards())));
