@@ -92,6 +92,7 @@ namespace Core.Sendy.Services
         #endregion Cache
 
         private readonly object _processedInvoicesLock = new object();
+        private readonly object _configLock = new object();
         private TerminalConfig _rkConfig;
 
         public TerminalConfig Config
@@ -201,11 +202,14 @@ namespace Core.Sendy.Services
 
         private long GenerateInvoiceNumber()
         {
-            Config.ChequeNumber += 1;
+            lock (_configLock)
+            {
+                Config.ChequeNumber += 1;
 
-            TerminalConfig.SaveConfig(Config);
+                TerminalConfig.SaveConfig(Config);
 
-            return Config.ChequeNumber;
+                return Config.ChequeNumber;
+            }
         }
 
         private int RequestTimeout => _rkConfig?.Timeout ?? 20;
@@ -280,7 +284,13 @@ namespace Core.Sendy.Services
         {
             try
             {
-                foreach (var invoice in ProcessedInvoices.Reverse<Invoice>())
+                List<Invoice> invoices;
+                lock (_processedInvoicesLock)
+                {
+                    invoices = ProcessedInvoices.Reverse<Invoice>().ToList();
+                }
+
+                foreach (var invoice in invoices)
                 {
                     InvoiceStatus status = (InvoiceStatus)invoice.Status;
 
@@ -591,15 +601,21 @@ namespace Core.Sendy.Services
                 var payOperation = QueryCreatorExt.CreatePay(Guid.Parse(invoice.RkGuid), invoice.Summ, payToken, Config.SendyCurrencyCode, Config.PDSInterfaceCode, invoice.Station, Config.CashierCode, loginName, _securityKey, seqNumber);
 
                 await xmlApi.GetDataFromXmlInterface<RK7QueryResultBase>(payOperation);
+                paid = true;
 
                 DBContext.UpdateInvoiceStatus(invoice.RkGuid, invoice.SendyId, invoice.SendyNumber, payToken);
 
                 Config.SeqNumber = seqNumber;
-                paid = true;
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+            }
 
-            TerminalConfig.SaveConfig(Config);
+            lock (_configLock)
+            {
+                TerminalConfig.SaveConfig(Config);
+            }
 
             if (paid)
                 return;
