@@ -478,11 +478,16 @@ public class TerminalConfig
 		}
 	}
 
+	private static readonly object fileLock = new object();
+
 	public static void SaveConfig(TerminalConfig config)
 	{
 		XmlSerializer xmlSerializer = new XmlSerializer(typeof(TerminalConfig));
-		using FileStream stream = new FileStream(Resources.LookupTable.GetString(11846), FileMode.Create);
-		xmlSerializer.Serialize(stream, config);
+		lock (fileLock)
+		{
+			using FileStream stream = new FileStream(Resources.LookupTable.GetString(11846), FileMode.Create);
+			xmlSerializer.Serialize(stream, config);
+		}
 	}
 
 	public static TerminalConfig LoadConfig()
@@ -493,6 +498,7 @@ public class TerminalConfig
 		}
 		TerminalConfig terminalConfig = null;
 		XmlSerializer xmlSerializer = new XmlSerializer(typeof(TerminalConfig));
+		lock (fileLock)
 		using (FileStream stream = new FileStream(Resources.LookupTable.GetString(11846), FileMode.Open))
 		{
 			terminalConfig = (TerminalConfig)xmlSerializer.Deserialize(stream);

@@ -92,7 +92,7 @@ namespace Core.Sendy.Services
         #endregion Cache
 
         private readonly object _processedInvoicesLock = new object();
-        private readonly object _configLock = new object();
+        private readonly object _invoiceNumberLock = new object();
         private TerminalConfig _rkConfig;
 
         public TerminalConfig Config
@@ -202,7 +202,7 @@ namespace Core.Sendy.Services
 
         private long GenerateInvoiceNumber()
         {
-            lock (_configLock)
+            lock (_invoiceNumberLock)
             {
                 Config.ChequeNumber += 1;
 
@@ -612,10 +612,7 @@ namespace Core.Sendy.Services
                 Logger.Error(ex);
             }
 
-            lock (_configLock)
-            {
-                TerminalConfig.SaveConfig(Config);
-            }
+            TerminalConfig.SaveConfig(Config);
 
             if (paid)
                 return;
